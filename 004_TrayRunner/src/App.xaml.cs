@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace TrayRunner
+{
+    public partial class App : Application
+    {
+    }
+}

@@ -1,0 +1,96 @@
+using System.Windows.Forms;
+
+namespace TrayRunner
+{
+	/// <summary>
+	/// TextBox that shows a chosen shortcut instead of typed text. KeyPress is always marked
+	/// handled, so typed characters never reach the box.
+	/// </summary>
+	public class HotKeySelector : TextBox
+	{
+		private bool isWinPressed = false;
+		private bool _winPressed = false;
+		private Keys _keyPressed = Keys.None;
+		
+
+		public HotKeySelector()
+		{
+			this.KeyDown += new KeyEventHandler(HotKeySelector_KeyDown);
+			this.KeyUp += new KeyEventHandler(HotKeySelector_KeyUp);
+			this.KeyPress+=new KeyPressEventHandler(HotKeySelector_KeyPress);
+		}
+
+		public bool WinPressed
+		{
+			get { return _winPressed; }
+			set 
+			{
+				_winPressed = value;
+				// Replays the stored key through KeyDown so Text and the flags are rebuilt with
+				// the new setting.
+				if(_keyPressed!=Keys.None)
+					this.HotKeySelector_KeyDown(this, new KeyEventArgs(_keyPressed));
+			}
+		}
+
+		public Keys KeyPressed
+		{
+			get { return _keyPressed; }
+			set 
+			{
+				_keyPressed = value;
+				this.HotKeySelector_KeyDown(this, new KeyEventArgs(_keyPressed));
+			}
+		}
+
+		private void HotKeySelector_KeyDown(object sender, KeyEventArgs e) 
+		{
+			if(e.KeyCode == Keys.LWin || e.KeyCode == Keys.RWin)
+				this.isWinPressed = true;
+
+			// Only letters, digits and KeyValue 113 to 135 are accepted. Any other key, including
+			// Keys.None from the setters, resets to "None".
+			if( (e.KeyValue>=65 && e.KeyValue<=90) ||
+				(e.KeyValue>=97 && e.KeyValue<=122) ||
+				(e.KeyValue>=48 && e.KeyValue<=57) ||
+				(e.KeyValue>=113 && e.KeyValue<=135) )
+			{
+				this._keyPressed = e.KeyCode;
+				if(this.isWinPressed)
+				{
+					this.Text = "Win + " + e.KeyCode;
+					this._winPressed = true;
+				}
+				else
+				{
+					this.Text = "Ctrl + Alt + " + e.KeyCode;
+					this._winPressed = false;
+				}
+			}
+			else
+			{
+				this.Text = "None";
+				this._keyPressed = Keys.None;
+				this._winPressed = false;
+			}
+
+			e.Handled = true;	
+			// Keeps the caret at the start so no text is shown selected.
+			this.Select(0,0);
+		}
+
+		private void HotKeySelector_KeyPress(object sender, KeyPressEventArgs e)
+		{
+			e.Handled = true;
+		}
+
+		private void HotKeySelector_KeyUp(object sender, KeyEventArgs e) 
+		{
+			e.Handled = true;
+
+			if(e.KeyCode == Keys.LWin || e.KeyCode == Keys.RWin)
+				this.isWinPressed = false;
+		}
+
+	}
+}

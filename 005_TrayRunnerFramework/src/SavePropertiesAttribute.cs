@@ -1,0 +1,11 @@
+using System;
+
+namespace TrayRunnerFramework
+{
+	public class SavePropertiesAttribute : Attribute
+	{
+		public SavePropertiesAttribute()
+		{
+		}
+	}
+}

@@ -24,7 +24,7 @@ namespace BackgroundCreator
 	[Serializable]
 	[Export(typeof(ITrayProgramPersistence))]
 	[Export(typeof(ITrayProgram))]
-	[CompositionOptions(CreationPolicy = CreationPolicy.Any)]
+	[PartCreationPolicy(CreationPolicy.Any)]
 	public class BackgroundInformation : ITrayProgram, ITrayProgramPersistence
 	{
 		#region Private Vars

@@ -6,7 +6,6 @@ using System.Windows.Forms;
 using System.IO;
 using System.Runtime.Serialization.Formatters.Binary;
 using System.Collections.Generic;
-using ITrayInterfaces;
 using System.Diagnostics;
 using System.ComponentModel.Composition;
 

@@ -155,8 +155,8 @@ namespace TrayRunner
 			get { return this._program; }
 		}
 
-		private TrayMenuItem[] _trayMenuItems;
-		public TrayMenuItem[] TrayMenu
+		private TrayRunnerFramework.TrayMenuItem[] _trayMenuItems;
+		public TrayRunnerFramework.TrayMenuItem[] TrayMenu
 		{
 			get { return _trayMenuItems; }
 		}

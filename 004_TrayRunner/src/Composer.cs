@@ -15,10 +15,10 @@ namespace TrayRunner
     /// </summary>
     public class Composer
     {
-        [Import("TrayRunner.ITrayProgram")]
+        [ImportMany("TrayRunner.ITrayProgram")]
         public IEnumerable<ITrayProgram> Programs { get; set; }
 
-        [Import("TrayRunner.ITrayProgramPersistence")]
+        [ImportMany("TrayRunner.ITrayProgramPersistence")]
         public IEnumerable<ITrayProgramPersistence> PersistPrograms { get; set; } 
 
         public List<TrayMenuItem> MenuItems { get; private set; }
@@ -147,21 +147,20 @@ namespace TrayRunner
         public void Compose()
         {
             // An aggregate catalog that combines multiple catalogs
-            var catalog = new AggregatingComposablePartCatalog();
+            var catalog = new AggregateCatalog();
             // Adds all the parts found in the same assembly as the Program class
-            catalog.Catalogs.Add(new AttributedAssemblyPartCatalog(System.Reflection.Assembly.GetExecutingAssembly()));
+            catalog.Catalogs.Add(new AssemblyCatalog(System.Reflection.Assembly.GetExecutingAssembly()));
             // Adds all the parts found in the Plugins directory
-            catalog.Catalogs.Add(new DirectoryPartCatalog("Plugins"));
+            catalog.Catalogs.Add(new DirectoryCatalog("Plugins"));
 
             // Create the CompositionContainer with the parts in the catalog
             var container = new CompositionContainer(catalog);
             // This object's imports are filled from every part found in the executing assembly and
             // the Plugins folder.
-            container.AddPart(this);
             // Fill the imports of this object
             try
             {
-                container.Compose();
+                container.ComposeParts(this);
             }
             catch (Exception ex)
             {

@@ -11,6 +11,7 @@ using System.Diagnostics;
 using TrayRunnerFramework;
 
 using TrayRunner.Win32;
+using TrayRunner.HotKeys;
 
 namespace TrayRunner
 {
@@ -427,7 +428,7 @@ namespace TrayRunner
 			if(selected.Parent == null)
 				return; // no actions on domain name ( Program name )
 
-			TrayMenuItem tmi = (TrayMenuItem) selected.Tag;
+			TrayRunnerFramework.TrayMenuItem tmi = (TrayRunnerFramework.TrayMenuItem) selected.Tag;
 
 			string hotKey = String.Format("{0}/{1}", selected.Parent.Text, tmi.Name);
 				

@@ -7,6 +7,7 @@ using System.IO;
 using System.Text;
 using System.Collections;
 using TrayRunner.Win32;
+using TrayRunner.HotKeys;
 using TrayRunnerFramework;
 using System.Runtime;
 
@@ -27,7 +28,7 @@ namespace TrayRunner
 
 		private ArrayList domainFiles = new ArrayList();
 
-		private Properties props;
+		private TrayRunnerProperties props;
 		private ConfigForm cf = null;
 
 		private ArrayList loadedPlugins = new ArrayList();
@@ -61,11 +62,11 @@ namespace TrayRunner
 			notifyIcon.Visible=true;
 
 			// A missing or unreadable config yields null, and the defaults below take over.
-			props = (Properties)SaveProperties.LoadObject("TrayRunner.config");
+			props = (TrayRunnerProperties)SaveProperties.LoadObject("TrayRunner.config");
 
 			if (props == null)
 			{
-				props = new Properties();
+				props = new TrayRunnerProperties();
 			}
 
 			// args[0] is kept for the -restart flag, so a plugin folder comes second.

@@ -2,7 +2,7 @@ using System;
 using System.Xml.Serialization;
 using System.Windows.Forms;
 
-namespace TrayRunner
+namespace TrayRunner.HotKeys
 {
 	public class WhichHotKey
 	{

@@ -11,7 +11,7 @@ namespace TrayRunner
 	/// 
 	[Serializable]
 	[SaveProperties]
-	public class Properties
+	public class TrayRunnerProperties
 	{
 
 		/// <summary>

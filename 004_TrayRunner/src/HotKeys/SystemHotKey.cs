@@ -3,7 +3,7 @@ using System.Windows.Forms;
 using System.Runtime.CompilerServices;
 using TrayRunner.Win32;
 
-namespace TrayRunner
+namespace TrayRunner.HotKeys
 {
 	/// <summary>
 	/// Summary description for SystemHotkey.

@@ -1,6 +1,7 @@
 using System;
 using System.Diagnostics;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 
@@ -67,6 +68,18 @@ namespace Tests
         public static Form WaitForForm(string caption)
         {
             return WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == caption && f.Visible));
+        }
+
+        /// <summary>Waits for the message box with this caption, closes it and gives its text.</summary>
+        public static string CloseMessageBox(string caption)
+        {
+            Form box = WaitForForm(caption);
+            return Run(() =>
+            {
+                string text = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
+                box.Close();
+                return text;
+            });
         }
     }
 }

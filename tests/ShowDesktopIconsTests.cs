@@ -1,0 +1,100 @@
+using System;
+using System.Diagnostics;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using System.Windows.Forms;
+using TrayRunner;
+using Xunit;
+
+namespace Tests
+{
+    public class ShowDesktopIconsTests : IDisposable
+    {
+        readonly string _directory = Directory.GetCurrentDirectory();
+        readonly string _shared;
+        readonly string _user = Environment.GetFolderPath(Environment.SpecialFolder.DesktopDirectory);
+        readonly DateTime _modified = new DateTime(2021, 3, 4, 5, 6, 7);
+
+        public ShowDesktopIconsTests()
+        {
+            // DesktopList finds the shared desktop through a Windows path, relative to the
+            // current folder here, or beside CommonApplicationData.
+            Directory.SetCurrentDirectory(Directory.CreateDirectory(Path.Combine(Path.GetTempPath(), Guid.NewGuid().ToString())).FullName);
+            _shared = Environment.OSVersion.Version.Major == 6
+                ? Path.Combine(new DirectoryInfo(@"c:\\users\\public\\desktop").Parent.FullName, "Desktop")
+                : Path.Combine(new DirectoryInfo(Environment.GetFolderPath(Environment.SpecialFolder.CommonApplicationData)).Parent.FullName, "Desktop");
+            foreach (string folder in new[] { _shared, _user })
+            {
+                if (Directory.Exists(folder))
+                    Directory.Delete(folder, true);
+                Directory.CreateDirectory(folder);
+            }
+            MakeFile(_user, "c.txt");
+            MakeFile(_shared, "b.txt");
+            MakeFile(_user, "a.txt");
+            // Mono takes a name starting with a dot as hidden.
+            File.SetAttributes(MakeFile(_shared, ".hidden.txt"), FileAttributes.Hidden);
+        }
+
+        public void Dispose()
+        {
+            Directory.SetCurrentDirectory(_directory);
+        }
+
+        string MakeFile(string folder, string name)
+        {
+            string file = Path.Combine(folder, name);
+            File.WriteAllText(file, name);
+            File.SetLastWriteTime(file, _modified);
+            return file;
+        }
+
+        /// <summary>Composed from the Plugins folder and started as Composer does.</summary>
+        static ITrayProgram Start()
+        {
+            ITrayProgram program = Plugins.Compose().Program("Show Desktop Icons");
+            UiThread.Run(() => program.OnStartup());
+            return program;
+        }
+
+        /// <summary>Runs the menu item and gives the rows of the window it shows, then closes it.</summary>
+        static string[][] ShowDesktopIcons(ITrayProgram program)
+        {
+            UiThread.Post(() => program.TrayMenuItems["Show Desktop Icons"](program, EventArgs.Empty));
+            Form list = UiThread.WaitForForm("DesktopList");
+            return UiThread.Run(() =>
+            {
+                ListView view = (ListView)list.Controls.Find("listView1", true).Single();
+                string[][] rows = view.Items.Cast<ListViewItem>()
+                    .Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToArray();
+                list.Close();
+                return rows;
+            });
+        }
+
+        [Fact]
+        public void ShowDesktopIconsListsBothDesktopsVisibleFilesByName()
+        {
+            string[][] rows = ShowDesktopIcons(Start());
+
+            string date = _modified.ToString();
+            Assert.Equal(new[] { new[] { "a.txt", date }, new[] { "b.txt", date }, new[] { "c.txt", date } }, rows);
+        }
+
+        [Fact]
+        public void AFileCreatedOnTheUserDesktopIsAddedToTheList()
+        {
+            ITrayProgram program = Start();
+
+            MakeFile(_user, "new.txt");
+
+            Stopwatch watch = Stopwatch.StartNew();
+            while (!ShowDesktopIcons(program).Any(r => r[0] == "new.txt"))
+            {
+                Assert.True(watch.ElapsedMilliseconds < 10000, "new.txt not listed");
+                Thread.Sleep(100);
+            }
+        }
+    }
+}

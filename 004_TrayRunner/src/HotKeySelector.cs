@@ -26,10 +26,15 @@ namespace TrayRunner
 			set 
 			{
 				_winPressed = value;
-				// Replays the stored key through KeyDown so Text and the flags are rebuilt with
-				// the new setting.
+				// Replays the stored key through KeyDown, as if the Windows key were held or not,
+				// so Text and the flags are rebuilt with the new setting.
 				if(_keyPressed!=Keys.None)
+				{
+					bool held = this.isWinPressed;
+					this.isWinPressed = value;
 					this.HotKeySelector_KeyDown(this, new KeyEventArgs(_keyPressed));
+					this.isWinPressed = held;
+				}
 			}
 		}
 

@@ -68,7 +68,7 @@ namespace TrayRunner.HotKeys
         {
             foreach (TrayMenuItem item in _list)
             {
-                if (item.HotKey.Key == HotKey)
+                if (item.HotKey.Key.Equals(HotKey))
                 {
                     return true;
                 }

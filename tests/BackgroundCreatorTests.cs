@@ -21,6 +21,8 @@ namespace Tests
         readonly string _blue;
         int _saved;
 
+        static readonly string Wallpaper = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CreatedWallpaper.bmp");
+
         public BackgroundCreatorTests()
         {
             _red = MakeImage("red.png", 40, 20, Color.Red);
@@ -61,8 +63,7 @@ namespace Tests
         static Bitmap ChangeBackground(BackgroundInformation info)
         {
             UiThread.Run(() => info.TrayMenuItems["Change Background"](info, EventArgs.Empty));
-            string file = Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CreatedWallpaper.bmp");
-            using (MemoryStream stream = new MemoryStream(File.ReadAllBytes(file)))
+            using (MemoryStream stream = new MemoryStream(File.ReadAllBytes(Wallpaper)))
                 return new Bitmap(stream);
         }
 
@@ -88,8 +89,7 @@ namespace Tests
             Assert.Equal(Rgb(color), Rgb(wallpaper.GetPixel(left + size.Width - 1, top + size.Height - 1)));
             Assert.Equal(Rgb(SystemColors.Desktop), Rgb(wallpaper.GetPixel(left - 1, top)));
             Assert.Equal(Rgb(SystemColors.Desktop), Rgb(wallpaper.GetPixel(left, top + size.Height)));
-            Assert.Equal(Path.Combine(Environment.GetFolderPath(Environment.SpecialFolder.LocalApplicationData), "CreatedWallpaper.bmp"),
-                Registry.CurrentUser.OpenSubKey(@"Control Panel\Desktop").GetValue("Wallpaper"));
+            Assert.Equal(Wallpaper, Registry.CurrentUser.OpenSubKey(@"Control Panel\Desktop").GetValue("Wallpaper"));
             Assert.Equal(1, _saved);
         }
 

@@ -71,6 +71,38 @@ namespace Tests
             Assert.Equal(new object[] { "Show Hot Keys" }, senders);
         }
 
+        /// <summary>HotKeyList without its constructor, given what that would make.</summary>
+        static HotKeyList MakeHotKeyList()
+        {
+            HotKeyList list = (HotKeyList)FormatterServices.GetUninitializedObject(typeof(HotKeyList));
+            typeof(HotKeyList).GetField("_dummyWindow", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(list, MakeWindow());
+            typeof(HotKeyList).GetField("_list", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(list, new List<TrayMenuItem>());
+            return list;
+        }
+
+        [Fact]
+        public void AHeldHotKeyIsFoundByAnEqualKeyUntilItIsRemoved()
+        {
+            bool[] found = UiThread.Run(() =>
+            {
+                HotKeyList list = MakeHotKeyList();
+                TrayMenuItem item = new TrayMenuItem("Main", "Show Hot Keys", (sender, e) => { });
+                list.AddMenuItem(new WhichHotKey(Keys.K, false), item);
+
+                bool[] held = new[]
+                {
+                    list.ContainsHotKey(new WhichHotKey("Ctrl + Atrl + K")),
+                    list.ContainsHotKey(new WhichHotKey(Keys.K, true)),
+                    list.ContainsHotKey(new WhichHotKey(Keys.J, false)),
+                    list.ContainsMenuItem(new TrayMenuItem("Main", "Show Hot Keys", null)),
+                };
+                list.RemoveHotKey(item);
+                return held.Concat(new[] { list.ContainsHotKey(new WhichHotKey(Keys.K, false)) }).ToArray();
+            });
+
+            Assert.Equal(new[] { true, false, false, true, false }, found);
+        }
+
         static void Press(Control control, Keys key)
         {
             typeof(Control).GetMethod("OnKeyDown", BindingFlags.NonPublic | BindingFlags.Instance)

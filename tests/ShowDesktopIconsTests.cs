@@ -2,6 +2,7 @@ using System;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using System.Windows.Forms;
 using TrayRunner;
@@ -58,15 +59,25 @@ namespace Tests
             return program;
         }
 
+        /// <summary>Runs the menu item and gives the window it shows.</summary>
+        static Form Show(ITrayProgram program)
+        {
+            UiThread.Post(() => program.TrayMenuItems["Show Desktop Icons"](program, EventArgs.Empty));
+            return UiThread.WaitForForm("DesktopList");
+        }
+
+        static ListView View(Form list)
+        {
+            return (ListView)list.Controls.Find("listView1", true).Single();
+        }
+
         /// <summary>Runs the menu item and gives the rows of the window it shows, then closes it.</summary>
         static string[][] ShowDesktopIcons(ITrayProgram program)
         {
-            UiThread.Post(() => program.TrayMenuItems["Show Desktop Icons"](program, EventArgs.Empty));
-            Form list = UiThread.WaitForForm("DesktopList");
+            Form list = Show(program);
             return UiThread.Run(() =>
             {
-                ListView view = (ListView)list.Controls.Find("listView1", true).Single();
-                string[][] rows = view.Items.Cast<ListViewItem>()
+                string[][] rows = View(list).Items.Cast<ListViewItem>()
                     .Select(i => i.SubItems.Cast<ListViewItem.ListViewSubItem>().Select(s => s.Text).ToArray()).ToArray();
                 list.Close();
                 return rows;
@@ -95,6 +106,39 @@ namespace Tests
                 Assert.True(watch.ElapsedMilliseconds < 10000, "new.txt not listed");
                 Thread.Sleep(100);
             }
+        }
+
+        /// <summary>Rename on the row, then the edit ended with this name, as the list raises it.</summary>
+        static void Rename(Form list, int row, string name)
+        {
+            ListView view = View(list);
+            view.SelectedItems.Clear();
+            view.Items[row].Selected = true;
+            ((MenuItem)list.GetType().GetField("renameFile", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(list)).PerformClick();
+            typeof(ListView).GetMethod("OnAfterLabelEdit", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(view, new object[] { new LabelEditEventArgs(row, name) });
+        }
+
+        [Fact]
+        public void RenameRenamesTheRowsFileUnlessTheNameIsTaken()
+        {
+            Form list = Show(Start());
+
+            UiThread.Post(() => Rename(list, 0, "d.txt"));
+            UiThread.Post(() => Rename(list, 2, "d.txt"));
+            string refused = UiThread.CloseMessageBox("");
+            string[] files = UiThread.Run(() =>
+            {
+                // Mono's watcher takes a rename for a new file too, and may have added a row.
+                string[] tags = View(list).Items.Cast<ListViewItem>().Take(3).Select(i => ((FileInfo)i.Tag).FullName).ToArray();
+                list.Close();
+                return tags;
+            });
+
+            Assert.Equal(new[] { Path.Combine(_user, "d.txt"), Path.Combine(_shared, "b.txt"), Path.Combine(_user, "c.txt") }, files);
+            Assert.Equal(new[] { "a.txt", "c.txt" }, new[] { "d.txt", "c.txt" }.Select(n => File.ReadAllText(Path.Combine(_user, n))));
+            Assert.False(File.Exists(Path.Combine(_user, "a.txt")));
+            Assert.StartsWith("Can't rename file:", refused);
         }
     }
 }

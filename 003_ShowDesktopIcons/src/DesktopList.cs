@@ -215,6 +215,7 @@ namespace ShowDesktopIcons
             this.listView1.UseCompatibleStateImageBehavior = false;
             this.listView1.View = System.Windows.Forms.View.Details;
             this.listView1.ItemActivate += new System.EventHandler(this.listView1_ItemActivate);
+            this.listView1.AfterLabelEdit += new System.Windows.Forms.LabelEditEventHandler(this.listView1_AfterLabelEdit);
             this.listView1.MouseUp += new System.Windows.Forms.MouseEventHandler(this.listView1_MouseUp);
             // 
             // columnHeader1
@@ -289,7 +290,35 @@ namespace ShowDesktopIcons
         private void renameFile_Click(object sender, System.EventArgs e)
         {
             Trace.WriteLine("Selected:" + listView1.SelectedItems[0]);
-            MessageBox.Show("Not yet implemented");
+            listView1.LabelEdit = true;
+            listView1.SelectedItems[0].BeginEdit();
+        }
+
+        private void listView1_AfterLabelEdit(object sender, LabelEditEventArgs e)
+        {
+            listView1.LabelEdit = false;
+            // A cancelled edit gives no label.
+            if (e.Label == null) return;
+            ListViewItem lvi = listView1.Items[e.Item];
+            FileInfo fi = (FileInfo)lvi.Tag;
+            // Where the shell's display name hid the extension, the file keeps it.
+            string name = e.Label;
+            if (lvi.Text == Path.GetFileNameWithoutExtension(fi.Name))
+                name += fi.Extension;
+            if (name == fi.Name) return;
+            try
+            {
+                if (e.Label.Trim().Length == 0)
+                    throw new IOException("The name is empty.");
+                string newName = Path.Combine(fi.DirectoryName, name);
+                fi.MoveTo(newName);
+                lvi.Tag = new FileInfo(newName);
+            }
+            catch (Exception ex)
+            {
+                e.CancelEdit = true;
+                MessageBox.Show("Can't rename file:" + ex.Message);
+            }
         }
 
         private void deleteFile_Click(object sender, System.EventArgs e)

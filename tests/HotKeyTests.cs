@@ -89,7 +89,7 @@ namespace Tests
                 TrayMenuItem item = new TrayMenuItem("Main", "Show Hot Keys", (sender, e) => { });
                 list.AddMenuItem(new WhichHotKey(Keys.K, false), item);
 
-                bool[] held = new[]
+                List<bool> held = new List<bool>
                 {
                     list.ContainsHotKey(new WhichHotKey("Ctrl + Atrl + K")),
                     list.ContainsHotKey(new WhichHotKey(Keys.K, true)),
@@ -97,7 +97,8 @@ namespace Tests
                     list.ContainsMenuItem(new TrayMenuItem("Main", "Show Hot Keys", null)),
                 };
                 list.RemoveHotKey(item);
-                return held.Concat(new[] { list.ContainsHotKey(new WhichHotKey(Keys.K, false)) }).ToArray();
+                held.Add(list.ContainsHotKey(new WhichHotKey(Keys.K, false)));
+                return held.ToArray();
             });
 
             Assert.Equal(new[] { true, false, false, true, false }, found);

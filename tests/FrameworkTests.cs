@@ -29,6 +29,13 @@ namespace Tests
         }
     }
 
+    /// <summary>A subclass of a saved class: its base keeps its values in private fields.</summary>
+    [Serializable]
+    public class OrderedPlugin : PluginInformation
+    {
+        public int Order;
+    }
+
     public class FrameworkTests
     {
         readonly string _folder = AppDomain.CurrentDomain.BaseDirectory;
@@ -96,6 +103,11 @@ namespace Tests
             Assert.True(loaded.IsActive);
             Assert.Equal(plugin.PluginIcon, loaded.PluginIcon);
             Assert.Null(SaveProperties.LoadObject(folder, "Missing.plugin"));
+
+            SaveProperties.SaveObject(new OrderedPlugin { Name = "Example", Order = 2 }, folder, "Ordered.plugin");
+            OrderedPlugin ordered = (OrderedPlugin)SaveProperties.LoadObject(folder, "Ordered.plugin");
+            Assert.Equal("Example", ordered.Name);
+            Assert.Equal(2, ordered.Order);
         }
     }
 }

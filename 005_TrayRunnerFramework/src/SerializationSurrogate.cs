@@ -1,3 +1,4 @@
+using System;
 using System.Runtime.Serialization;
 using System.Reflection;
 
@@ -20,6 +21,18 @@ namespace TrayRunnerFramework
 					info.AddValue(fi.Name, fi.GetValue(obj));
 				}
 			}
+
+			// The base classes' private fields are not among these; each goes in as "BaseName+field".
+			for (Type t = obj.GetType().BaseType; t != null && t.IsDefined(typeof(SavePropertiesAttribute), true); t = t.BaseType)
+			{
+				foreach (FieldInfo fi in t.GetFields(BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly))
+				{
+					if (fi.IsPrivate && !fi.IsNotSerialized)
+					{
+						info.AddValue(t.Name + "+" + fi.Name, fi.GetValue(obj));
+					}
+				}
+			}
 		}
 
 		public object SetObjectData(object obj, SerializationInfo info, StreamingContext context, ISurrogateSelector selector)
@@ -33,6 +46,13 @@ namespace TrayRunnerFramework
 					SerializationEntry si = infos.Current;
 
 					FieldInfo fi = obj.GetType().GetField(si.Name, BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.Instance);
+					for (Type t = obj.GetType().BaseType; fi == null && t != null; t = t.BaseType)
+					{
+						if (si.Name.StartsWith(t.Name + "+"))
+						{
+							fi = t.GetField(si.Name.Substring(t.Name.Length + 1), BindingFlags.NonPublic | BindingFlags.Instance | BindingFlags.DeclaredOnly);
+						}
+					}
 					if (fi != null && !fi.IsNotSerialized &&
 						si.Value != null && si.ObjectType == fi.FieldType)
 					{

@@ -54,7 +54,7 @@ namespace TrayRunnerFramework
 						}
 					}
 					if (fi != null && !fi.IsNotSerialized &&
-						si.Value != null && si.ObjectType == fi.FieldType)
+						si.Value != null && fi.FieldType.IsAssignableFrom(si.ObjectType))
 					{
 						fi.SetValue(obj, si.Value);
 					}

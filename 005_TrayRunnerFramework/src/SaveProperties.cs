@@ -89,13 +89,14 @@ namespace TrayRunnerFramework
 			FileInfo file = new FileInfo(inPath);
 
 			Directory.CreateDirectory(file.Directory.FullName);
-			FileStream fs = new FileStream(file.FullName, FileMode.Create);
-
-			System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binF = new BinaryFormatter();
-			binF.SurrogateSelector = new SurrogateSelector();
-			binF.Binder = new Binder();
-			binF.Serialize(fs, objToSave);
-			fs.Close();
+			using (FileStream fs = new FileStream(file.FullName, FileMode.Create))
+			{
+				System.Runtime.Serialization.Formatters.Binary.BinaryFormatter binF = new BinaryFormatter();
+				binF.SurrogateSelector = new SurrogateSelector();
+				binF.Binder = new Binder();
+				binF.Serialize(fs, objToSave);
+				fs.Close();
+			}
 		}
 
 		public static object LoadObject(string fileName)

@@ -46,7 +46,7 @@ namespace TrayRunnerFramework
 				if (_defaultFileName == null)
 				{
 					Assembly ass = Assembly.GetEntryAssembly();
-					_defaultFileName = Assembly.GetExecutingAssembly().GetName().Name + ".options";
+					_defaultFileName = (ass ?? Assembly.GetExecutingAssembly()).GetName().Name + ".options";
 				}
 				return _defaultFileName;
 			}

@@ -137,8 +137,6 @@ namespace TrayRunnerFramework
 
 		public static void Main()
 		{
-			AppDomain.CurrentDomain.UnhandledException += new UnhandledExceptionEventHandler(CurrentDomain_UnhandledException);
-
 			Application.Run(new ContextClass());
 		}
 

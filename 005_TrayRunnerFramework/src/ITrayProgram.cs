@@ -26,9 +26,16 @@ namespace TrayRunnerFramework
 		{
 			AppDomain pluginDomain = CreateDomain(applicationBase, assemblyName, false);
 
-			ITrayProgramLoader tpl = createITrayProgramLoader(pluginDomain);
-			string name = assemblyName.Substring(0, assemblyName.Length - 4);
-			tpl.probeDll(name, out fullAssemblyName, out plugins);
+			try
+			{
+				ITrayProgramLoader tpl = createITrayProgramLoader(pluginDomain);
+				string name = assemblyName.Substring(0, assemblyName.Length - 4);
+				tpl.probeDll(name, out fullAssemblyName, out plugins);
+			}
+			finally
+			{
+				AppDomain.Unload(pluginDomain);
+			}
 		}
 
 		private void probeDll(string name, out AssemblyName fullAssemblyName, out Hashtable plugins)

@@ -64,6 +64,8 @@ namespace DataGrab
             // stale metadata without a title still counts as nothing playing.
             if (song == null || song.GetValue("Title") == null)
             {
+                if (song != null)
+                    song.Close();
                 MessageBox.Show("No song playing", "No song playing", MessageBoxButtons.OK, MessageBoxIcon.Warning, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
                 return null;
             }
@@ -81,6 +83,7 @@ namespace DataGrab
                                 song.GetValue("Album"),
                                 song.GetValue("Title"),
                                 song.GetValue("durationString")), "Now Playing", MessageBoxButtons.OK, MessageBoxIcon.Information, MessageBoxDefaultButton.Button1, MessageBoxOptions.ServiceNotification);
+                song.Close();
             }
 		}
 
@@ -96,6 +99,7 @@ namespace DataGrab
                                 song.GetValue("Album"),
                                 song.GetValue("Title"),
                                 song.GetValue("durationString"));
+                song.Close();
 
                 // SendKeys treats these characters as commands; brace them so they are typed literally
                 paste = Regex.Replace(paste, @"[+^%~(){}\[\]]", "{$0}");

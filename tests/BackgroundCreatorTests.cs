@@ -154,6 +154,16 @@ namespace Tests
         }
 
         [Fact]
+        public void ImagesWithTheSamePathCaseAsideAreOneKeyAndShowTheirPath()
+        {
+            ImageInformation image = new ImageInformation(_red);
+            HashSet<object> set = new HashSet<object> { image, new ImageInformation(_red) { FileName = "RED.png" } };
+
+            Assert.Single(set);
+            Assert.Equal(_red, string.Format("{0}", image));
+        }
+
+        [Fact]
         public void SettingsSurviveASaveAndLoadAndAMissingFileLoadsAsNull()
         {
             MyProperties props = new MyProperties { ImageDirectory = _images, ChangeAtIntervalMinutes = 7, ScaleImageUp = true };

@@ -60,7 +60,7 @@ namespace BackgroundCreator
 			_crc = fi.Length;
 		}
 
-		public string ToString()
+		public override string ToString()
 		{
 			return FullName;
 		}
@@ -76,7 +76,7 @@ namespace BackgroundCreator
         }
         public override int GetHashCode()
         {
-            return base.GetHashCode();
+            return this.FullName.ToLower().GetHashCode();
         }
 
 		public DateTime LastUsed

@@ -94,6 +94,21 @@ namespace Tests
         }
 
         [Fact]
+        public void ACorruptImageIsReportedAndTheIntervalChangeGoesOn()
+        {
+            string bad = Path.Combine(_images, "bad.png");
+            File.WriteAllText(bad, "not an image");
+            MyProperties props = new MyProperties { ChangeAtInterval = true };
+            props.BackgroundTypePerMonitor = new[] { BackgroundType.SpecificImage };
+            props.SpecificImagePerMonitor = new[] { bad };
+
+            BackgroundInformation info = Start(props);
+
+            Assert.StartsWith("Problem loading up the image: " + bad, UiThread.CloseMessageBox(""));
+            UiThread.WaitFor(() => _saved == 1 ? info : null);
+        }
+
+        [Fact]
         public void ScaleImageUpFitsTheImageAndNoneLeavesTheDesktopColour()
         {
             Rectangle primary = Screen.PrimaryScreen.Bounds;

@@ -605,7 +605,8 @@ namespace BackgroundCreator
 						System.Drawing.Image image = System.Drawing.Image.FromFile(fileLoc);
 						hImages.Add(image);
 					}
-					catch (System.IO.IOException)
+					// A corrupt or unsupported file is reported as out of memory.
+					catch (Exception ex) when (ex is System.IO.IOException || ex is OutOfMemoryException)
 					{
 						hImages.Add("");
 						MessageBox.Show("Problem loading up the image: " + fileLoc + "\nPlease check your config settings");

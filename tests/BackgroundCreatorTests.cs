@@ -94,6 +94,18 @@ namespace Tests
         }
 
         [Fact]
+        public void WithIntervalChangesOffOnlyAChangeByHandRuns()
+        {
+            BackgroundInformation info = Start(new MyProperties());
+
+            UiThread.Post(() => info.TrayMenuItems["Change Background"](info, EventArgs.Empty));
+
+            Assert.Equal("You must select an image directory!", UiThread.CloseMessageBox(""));
+            Thread.Sleep(1500);
+            Assert.False(UiThread.Run(() => Application.OpenForms.Cast<Form>().Any(f => f.Visible && f.Text == "")));
+        }
+
+        [Fact]
         public void ACorruptImageIsReportedAndTheIntervalChangeGoesOn()
         {
             string bad = Path.Combine(_images, "bad.png");

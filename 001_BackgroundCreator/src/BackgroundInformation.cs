@@ -171,7 +171,7 @@ namespace BackgroundCreator
 					_timeOfNextChange = DateTime.Now.AddMilliseconds(ChangeAtIntervalMilliseconds);
 
 					// The timer is started even when interval changes are switched off, but
-					// nothing happens on a tick until _timeOfNextChange has passed.
+					// a tick changes nothing while they are off.
 					changeAtIntervalTimer.Start();
 				}
 			}
@@ -378,7 +378,7 @@ namespace BackgroundCreator
 
 		private void changeAtIntervalElapsed(object sender, ElapsedEventArgs e)
 		{
-			if (this._timeOfNextChange < DateTime.Now)
+			if (_changeAtInterval && this._timeOfNextChange < DateTime.Now)
 			{
 				changeAtIntervalTimer.Enabled = false;
 				createBackgroundImage();

@@ -94,6 +94,17 @@ namespace Tests
         }
 
         [Fact]
+        public void AnEmptyFolderLeavesTheDesktopColour()
+        {
+            BackgroundInformation info = Start(new MyProperties { ImageDirectory = Directory.CreateDirectory(Path.Combine(_images, "empty")).FullName });
+
+            Bitmap wallpaper = ChangeBackground(info);
+
+            Assert.Equal(Rgb(SystemColors.Desktop), Rgb(wallpaper.GetPixel(Screen.PrimaryScreen.Bounds.Width / 2, Screen.PrimaryScreen.Bounds.Height / 2)));
+            Assert.Equal(1, _saved);
+        }
+
+        [Fact]
         public void WithIntervalChangesOffOnlyAChangeByHandRuns()
         {
             BackgroundInformation info = Start(new MyProperties());

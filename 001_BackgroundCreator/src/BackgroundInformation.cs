@@ -548,8 +548,10 @@ namespace BackgroundCreator
 						{
 							randomImage = getRandomImage(images);
 							tries++;
-						} while (_props.ViewedImages.Contains(new ImageInformation(randomImage)) && tries < images.Count * 10);
-						_props.ViewedImages.Add(new ImageInformation(randomImage));
+						} while (tries < images.Count * 10 && _props.ViewedImages.Contains(new ImageInformation(randomImage)));
+						// A folder without images gives "", which has no file to remember.
+						if (randomImage != "")
+							_props.ViewedImages.Add(new ImageInformation(randomImage));
 
 						// Once every image has been counted as viewed, the history is cleared so
 						// the rotation starts over.

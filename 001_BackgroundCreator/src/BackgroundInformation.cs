@@ -516,9 +516,9 @@ namespace BackgroundCreator
 							if ((_monitors[i].SpecificImageFile == null) || (_monitors[i].SpecificImageFile == ""))
 							{
 								MessageBox.Show("Not all Monitors setup");
-								// Returning here leaves the wallpaper and _timeOfNextChange
-								// unchanged, so the timer tries again every tick and shows this
-								// message each time until a file is chosen.
+								// The wallpaper is left unchanged and the next try waits a whole
+								// interval, so the message is not shown again at every tick.
+								_timeOfNextChange = DateTime.Now.AddMilliseconds(ChangeAtIntervalMilliseconds);
 								return;
 							}
 							imageNames[i] = _monitors[i].SpecificImageFile;

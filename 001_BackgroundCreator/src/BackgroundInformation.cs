@@ -302,6 +302,7 @@ namespace BackgroundCreator
 			_smallVirtualScreenImage = new Bitmap(smallImageWidth, smallImageHeight);
 			Graphics lSmallVirtualScreenGR = Graphics.FromImage(_smallVirtualScreenImage);
 			lSmallVirtualScreenGR.FillRectangle(Brushes.Black, 0, 0, _smallVirtualScreenImage.Width, _smallVirtualScreenImage.Height);
+			lSmallVirtualScreenGR.Dispose();
 
 			smallScale = 0f;
 			smallWidthOffset = 0;
@@ -693,11 +694,19 @@ namespace BackgroundCreator
                     rect = new Rectangle(left, top, dim.Width, dim.Height);
                 }
 				gfx.DrawImage(monitorImageBmp, rect);
+				monitorGR.Dispose();
+				monitorImageBmp.Dispose();
 			}
+			gfx.Dispose();
 
 			// write wallpaper
 			wallpaper.Save(currentWallpaperLoc, ImageFormat.Bmp);
 			wallpaper.Dispose();
+			foreach (object image in hImages)
+			{
+				if (image is System.Drawing.Image)
+					((System.Drawing.Image)image).Dispose();
+			}
 
 			// The flags 0x01 and 0x02 write the change to the user profile and broadcast it. The
 			// registry value is also set so the path is kept with the Desktop settings.
@@ -781,7 +790,8 @@ namespace BackgroundCreator
 												 Convert.ToInt32(relativeMonitorLocation.Height * smallScale) - 4);
 
 			Graphics vgr = Graphics.FromImage(_smallVirtualScreenImage);
-			vgr.DrawRectangle(new Pen(Brushes.White, 2), scaledRect);
+			using (Pen pen = new Pen(Brushes.White, 2))
+				vgr.DrawRectangle(pen, scaledRect);
 			vgr.FillRectangle(Brushes.DarkBlue, scaledRect);
 
 			//number the monitors
@@ -791,6 +801,8 @@ namespace BackgroundCreator
 			int drawLocX = Convert.ToInt32((scaledRect.Width / 2) - (drawSize.Width / 2.0f)) + scaledRect.X;
 			int drawLocY = Convert.ToInt32((scaledRect.Height / 2) - (drawSize.Height / 2.0f)) + scaledRect.Y;
 			vgr.DrawString(myNumber.ToString(), smallFont, Brushes.White, drawLocX, drawLocY);
+			smallFont.Dispose();
+			vgr.Dispose();
 
 			monitor.ConfigRectangle = scaledRect;
 			monitorCount++;

@@ -505,7 +505,13 @@ namespace BackgroundCreator
 			Pen tmpPen = new Pen(Color.LightBlue, 4.0f);
 			// Width-1 and Height-1 keep the right and bottom edges inside the monitor's rectangle.
 			tmpGraphics.DrawRectangle(tmpPen, monInfo.ConfigRectangle.X,monInfo.ConfigRectangle.Y,monInfo.ConfigRectangle.Width-1,monInfo.ConfigRectangle.Height-1);
+			tmpPen.Dispose();
+			tmpGraphics.Dispose();
+			// The copy shown before is this form's own; the shared image is not.
+			Image oldImage = monitorLayout.Image;
 			monitorLayout.Image = tmpImage;
+			if(oldImage != null && oldImage != backInfo.SmallVirtualScreenImage)
+				oldImage.Dispose();
 						
 			// This fires fileName_TextChanged, which writes the same value back to this monitor.
 			fileName.Text = monInfo.SpecificImageFile;
@@ -698,8 +704,8 @@ namespace BackgroundCreator
 		private void viewImageHistory_Click(object sender, EventArgs e)
 		{
 			// The history dialog is modal and receives the shared ViewedImages collection.
-			ImageHistory hist = new ImageHistory(backInfo.Props.ViewedImages);
-			hist.ShowDialog();
+			using(ImageHistory hist = new ImageHistory(backInfo.Props.ViewedImages))
+				hist.ShowDialog();
 		}
 
 		private void clearImageHistory_Click(object sender, EventArgs e)

@@ -883,7 +883,11 @@ namespace BackgroundCreator
 
 		private void SystemEvents_DisplaySettingsChanged(object sender, EventArgs e)
 		{
-			getMonitorInformation();
+			// Held as createBackgroundImage holds it, so a wallpaper being built keeps its monitors.
+			lock (this)
+			{
+				getMonitorInformation();
+			}
 		}
 
 		private void cf_Closed(object sender, EventArgs e)

@@ -1,5 +1,7 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
 using System.Runtime.Serialization;
@@ -175,6 +177,47 @@ namespace Tests
 
             Assert.Equal(new[] { "Win + K", "None" }, shown);
             Assert.Equal(Keys.None, dialog.KeyPressed);
+        }
+
+        static void Set(object target, string field, object value)
+        {
+            target.GetType().GetField(field, BindingFlags.NonPublic | BindingFlags.Instance).SetValue(target, value);
+        }
+
+        static void Call(object target, string method, params object[] args)
+        {
+            target.GetType().GetMethod(method, BindingFlags.NonPublic | BindingFlags.Instance).Invoke(target, args);
+        }
+
+        // The older TrayContextClass and ConfigForm are made without their constructors, which
+        // want resources that this project does not have.
+        [Fact]
+        public void TheOldTrayKeepsTheSavedHotKeysOfAnInactivePluginAtShutdown()
+        {
+            TrayContextClass tray = (TrayContextClass)FormatterServices.GetUninitializedObject(typeof(TrayContextClass));
+            TrayRunnerProperties props = new TrayRunnerProperties();
+            props.HotKeys.Add("Idle/Run", "Ctrl + Alt + K");
+            Hashtable domains = new Hashtable();
+            domains.Add("Idle", new AppDomainInformation(new FileInfo(typeof(HotKeyTests).Assembly.Location),
+                new TrayRunnerFramework.PluginInformation { Name = "Idle" }));
+            Set(tray, "props", props);
+            Set(tray, "domains", domains);
+            Set(tray, "hotKeys", new Hashtable());
+
+            Call(tray, "shutdown");
+
+            Assert.Equal("Ctrl + Alt + K", props.HotKeys["Idle/Run"]);
+        }
+
+        [Fact]
+        public void TheOldConfigFormIgnoresADoubleClickOnAHotKeyTreeWithNoNodeSelected()
+        {
+            UiThread.Run(() =>
+            {
+                ConfigForm form = (ConfigForm)FormatterServices.GetUninitializedObject(typeof(ConfigForm));
+                Set(form, "hotKeyTree", new TreeView());
+                Call(form, "hotKeyTree_DoubleClick", null, EventArgs.Empty);
+            });
         }
     }
 }

@@ -420,13 +420,14 @@ namespace TrayRunner
 		}
 
 		/// <summary>
-		/// Top-level nodes are plug-in names and take no hot key. The key is rebuilt from the
-		/// parent's text, which is the domain name set in addHotKeyList.
+		/// Top-level nodes are plug-in names and take no hot key; with no node selected (a
+		/// double-click on an empty tree) nothing is done. The key is rebuilt from the parent's
+		/// text, which is the domain name set in addHotKeyList.
 		/// </summary>
 		private void setUnsetHotKey(TreeNode selected)
 		{
-			if(selected.Parent == null)
-				return; // no actions on domain name ( Program name )
+			if(selected == null || selected.Parent == null)
+				return; // no actions on domain name ( Program name ) or without a node
 
 			TrayRunnerFramework.TrayMenuItem tmi = (TrayRunnerFramework.TrayMenuItem) selected.Tag;
 

@@ -144,9 +144,16 @@ namespace TrayRunner
 
 		private void shutdown()
 		{
-			// Saved keys are rebuilt from the live table; a plugin deactivated earlier has lost
-			// its keys by now.
-			props.HotKeys.Clear();
+			// Saved keys of active plugins are rebuilt from the live table; an inactive plugin's
+			// keys are not in it, so its saved ones are kept.
+			foreach(string key in new ArrayList(props.HotKeys.Keys))
+			{
+				AppDomainInformation domain = (AppDomainInformation)domains[key.Split('/')[0]];
+				if (domain == null || domain.IsActive)
+				{
+					props.HotKeys.Remove(key);
+				}
+			}
 			foreach(string key in hotKeys.Keys)
 			{
 				if (key != "Show Key List")

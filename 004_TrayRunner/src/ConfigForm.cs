@@ -123,9 +123,9 @@ namespace TrayRunner
 				imageList1.Images.Add(pluginIcon);
 			}
 
-			// With an icon, the row uses the image just added. Without one, it takes whatever
-			// image is last in the list, or -1 while the list is empty.
-			item.ImageIndex = imageList1.Images.Count - 1;
+			// With an icon, the row uses the image just added. Without one, it shows no image
+			// rather than another plug-in's.
+			item.ImageIndex = adi.Plugin.PluginIcon != null ? imageList1.Images.Count - 1 : -1;
 			programListView.Items.Add(item);
 		}
 
@@ -206,6 +206,10 @@ namespace TrayRunner
 		{
 			if( disposing )
 			{
+				if(components != null)
+				{
+					components.Dispose();
+				}
 			}
 			base.Dispose( disposing );
 		}
@@ -454,9 +458,10 @@ namespace TrayRunner
 
 				foreach(SystemHotKey sysKey in hotKeys.Values)
 				{
-					if(sysKey.Key == newHotKey)
+					if(sysKey.Key.Equals(newHotKey))
 					{
 						MessageBox.Show("Key already registered! -> " + sysKey.Key.ToString());
+						hotKeyForm.Dispose();
 						return;
 					}
 				}
@@ -483,6 +488,7 @@ namespace TrayRunner
 					selected.Text = String.Format(tmi.Name);
 				}
 			}
+			hotKeyForm.Dispose();
 		}
 
 		private void programListView_ItemCheck(object sender, System.Windows.Forms.ItemCheckEventArgs e)
@@ -536,9 +542,9 @@ namespace TrayRunner
 				{
 					// Found our executable, load it and spin through the assemblies
 					// to find the TrayRunnerProgramAttribute tag
-					FileStream fs = new FileStream(files[0].FullName, FileMode.Open);
+					FileStream fs = new FileStream(files[0].FullName, FileMode.Open, FileAccess.Read);
 					// Reading the file into memory and loading from bytes keeps the file itself
-					// closed once read.
+					// closed once read; read access alone opens a read-only or protected file.
 					byte [] AssemblyData = new byte [fs.Length];
 					fs.Read(AssemblyData, 0, AssemblyData.Length);
 
@@ -564,6 +570,8 @@ namespace TrayRunner
 							if(tpa.ProgramName != null && tpa.ProgramName != "")
 								programName = tpa.ProgramName;
 							
+							// Domains known before the event already have their rows.
+							ArrayList knownDomains = new ArrayList(domains.Keys);
 							if(NewPlugin != null)
 							{
 								NewPlugin(this, new NewPluginEventArgs(dlg.SelectedPath, programName));
@@ -574,7 +582,7 @@ namespace TrayRunner
 							// as reported.
 							foreach(string domainName in domains.Keys)
 							{
-								if(domainName.ToLower() == programName.ToLower())
+								if(domainName.ToLower() == programName.ToLower() && !knownDomains.Contains(domainName))
 								{
 									addDomainInfo(programName, (AppDomainInformation) domains[domainName]);
 								}

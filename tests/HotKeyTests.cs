@@ -22,7 +22,7 @@ namespace Tests
             WhichHotKey ctrlAlt = new WhichHotKey(Keys.K, false);
             WhichHotKey windows = new WhichHotKey(Keys.F5, true);
 
-            Assert.Equal("Ctrl + Atrl + K", ctrlAlt.ToString());
+            Assert.Equal("Ctrl + Alt + K", ctrlAlt.ToString());
             Assert.Equal("Windows + F5", windows.ToString());
             foreach (WhichHotKey key in new[] { ctrlAlt, windows })
             {

@@ -96,7 +96,7 @@ namespace TrayRunner
 
 			// Built-in shortcut; shutdown skips this entry by name so it is never saved with the
 			// plugin keys.
-			WhichHotKey key = new WhichHotKey("Ctrl + Atrl + F1");
+			WhichHotKey key = new WhichHotKey("Ctrl + Alt + F1");
 			SystemHotKey hotKey = new SystemHotKey(dummyWindow, key, new EventHandler(showKeyList),"Hot Key List");
 			hotKeys.Add("Show Key List",hotKey);
 

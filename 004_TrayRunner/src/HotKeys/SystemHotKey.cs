@@ -143,9 +143,9 @@ namespace TrayRunner.HotKeys
 			}
 
 			Keys k = Keys.None;
-			// The atom is named after the key character, so two keys on the same character share
-			// one atom id.
-			keyId = Kernel32.GlobalAddAtom(key.ToString());
+			// The atom is named after the key character and the modifiers, so two keys on the same
+			// character with other modifiers get ids of their own.
+			keyId = Kernel32.GlobalAddAtom(key.ToString() + modifier);
 			isRegistered = true;
 			// Keys.None is zero, so the virtual-key code passed is the character code itself.
 			return User32.RegisterHotKey(m_Window.Handle, keyId, modifier, (int)key - (int)k);
@@ -153,13 +153,16 @@ namespace TrayRunner.HotKeys
 		}
 
 		/// <summary>
-		/// Active = false already unregisters when registered; the second call runs again on the
-		/// same id.
+		/// Active = false already unregisters a registered key; the call after it runs only for a
+		/// key still registered, so the id and its atom are released once.
 		/// </summary>
 		public void unsetHotKey()
 		{
 			Active = false;
-			UnregisterHotkey();
+			if (isRegistered)
+			{
+				UnregisterHotkey();
+			}
 		}
 
 	}

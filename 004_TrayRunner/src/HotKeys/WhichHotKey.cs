@@ -41,7 +41,7 @@ namespace TrayRunner.HotKeys
 			if(_windowsKey)
 				return string.Format("Windows + {0}", _key);
 			else
-				return string.Format("Ctrl + Atrl + {0}", _key);
+				return string.Format("Ctrl + Alt + {0}", _key);
 		}
 
 		public override bool Equals(object obj)

@@ -128,18 +128,18 @@ namespace TrayRunner.Persistence
             Directory.CreateDirectory(fi.Directory.FullName);
 
             // FileMode.Create truncates an existing file, so a failed serialization can leave it
-            // partial.
-            FileStream fs = new FileStream(fi.FullName, FileMode.Create);
-            XmlSerializer xs = new XmlSerializer(objToSave.GetType());
+            // partial; both streams are closed all the same.
+            using (FileStream fs = new FileStream(fi.FullName, FileMode.Create))
+            {
+                XmlSerializer xs = new XmlSerializer(objToSave.GetType());
 
-            // The gzip stream must be closed before the file stream so the compressed trailer is
-            // flushed; closing only fs would leave an unreadable archive.
-            GZipStream zs = new GZipStream(fs, CompressionMode.Compress);
-
-            xs.Serialize(zs, objToSave);
-
-            zs.Close();
-            fs.Close();
+                // The gzip stream must be closed before the file stream so the compressed trailer is
+                // flushed; closing only fs would leave an unreadable archive.
+                using (GZipStream zs = new GZipStream(fs, CompressionMode.Compress))
+                {
+                    xs.Serialize(zs, objToSave);
+                }
+            }
         }
 
 
@@ -158,16 +158,17 @@ namespace TrayRunner.Persistence
 
             try
             {
-                FileStream fs = new FileStream(file, FileMode.Open);
+                // Closed also when reading fails, so the file is not left open and locked.
+                using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read))
+                {
+                    GZipStream zs = new GZipStream(fs, CompressionMode.Decompress);
 
-                GZipStream zs = new GZipStream(fs, CompressionMode.Decompress);
+                    // The type must match the one used when saving or deserialization fails.
+                    XmlSerializer xs = new XmlSerializer(type);
+                    object reloadObject = xs.Deserialize(zs);
 
-                // The type must match the one used when saving or deserialization fails.
-                XmlSerializer xs = new XmlSerializer(type);
-                object reloadObject = xs.Deserialize(zs);
-                fs.Close();
-
-                return reloadObject;
+                    return reloadObject;
+                }
             }
             catch (FileNotFoundException fnfe)
             {

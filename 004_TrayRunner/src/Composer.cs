@@ -41,8 +41,8 @@ namespace TrayRunner
         {
             try
             {
-                // Any failure creating the tray icon is swallowed, leaving _icon null for the
-                // later AddSubMenu calls.
+                // Any failure creating the tray icon is swallowed, leaving _icon null; the later
+                // AddSubMenu calls are skipped then.
                 _icon = new NotificationIcon(this, Main, Properties.Resources.Desktop);
             }
             catch (Exception ex) { }
@@ -97,7 +97,8 @@ namespace TrayRunner
                 }
                 // Each submenu is inserted at index 0, so later programs appear above earlier
                 // ones.
-                _icon.AddSubMenu(program.ProgramName, newMenu.ToArray());
+                if (_icon != null)
+                    _icon.AddSubMenu(program.ProgramName, newMenu.ToArray());
             }
 
             // reload all the hotkeys from the stored properties
@@ -164,8 +165,11 @@ namespace TrayRunner
             }
             catch (Exception ex)
             {
-                // A composition failure is shown but not rethrown, so Programs may remain null.
+                // A composition failure is shown but not rethrown; an import left unset is empty,
+                // so the start goes on without plug-ins.
                 System.Windows.MessageBox.Show("EX:" + ex);
+                Programs = Programs ?? new List<ITrayProgram>();
+                PersistPrograms = PersistPrograms ?? new List<ITrayProgramPersistence>();
             }
            
         

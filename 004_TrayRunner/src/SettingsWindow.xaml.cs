@@ -36,8 +36,12 @@ namespace TrayRunner
                 if (program.ProgramIcon != null)
                 {
                     System.Drawing.Bitmap bitmap = program.ProgramIcon.ToBitmap();
+                    IntPtr hBitmap = bitmap.GetHbitmap();
                     // Scales the icon to 16x16 so each row in the list has the same height.
-                    var bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(bitmap.GetHbitmap(), IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(16, 16));
+                    var bitmapSource = System.Windows.Interop.Imaging.CreateBitmapSourceFromHBitmap(hBitmap, IntPtr.Zero, Int32Rect.Empty, System.Windows.Media.Imaging.BitmapSizeOptions.FromWidthAndHeight(16, 16));
+                    // The source holds its own copy of the pixels, so the GDI bitmap goes now.
+                    TrayRunner.Win32.Gdi32.DeleteObject(hBitmap);
+                    bitmap.Dispose();
 
                     
                     Image img = new Image();
@@ -150,6 +154,7 @@ namespace TrayRunner
                     }
                 }
             }
+            hkf.Dispose();
 
         }
 

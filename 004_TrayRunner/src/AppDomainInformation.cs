@@ -42,8 +42,10 @@ namespace TrayRunner
 				{
 					try
 					{	
-						// OnShutdown runs before Unload, while the plugin's domain still exists.
-						Program.OnShutdown(); 
+						// OnShutdown runs before Unload, while the plugin's domain still exists; a
+						// failing OnShutdown is written to Trace and the domain is unloaded all the same.
+						try { Program.OnShutdown(); }
+						catch(Exception ex) { System.Diagnostics.Trace.WriteLine("EX:" + ex); }
 						AppDomain.Unload(_domain);
 						_domain = null;
 						_program = null;

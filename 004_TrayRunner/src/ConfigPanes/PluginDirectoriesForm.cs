@@ -166,6 +166,7 @@ namespace TrayRunner.ConfigPanes
 					if(directory.ToLower() == selectedDirectory)
 					{
 						MessageBox.Show("Directory already selected");
+						dlg.Dispose();
 						return;
 					}
 				}
@@ -179,6 +180,7 @@ namespace TrayRunner.ConfigPanes
 					NewPluginDirectory(this, new NewPluginDirectoryEventArgs(dlg.SelectedPath));
 				}
 			}
+			dlg.Dispose();
 		}
 
 		private void listView1_SelectedIndexChanged(object sender, System.EventArgs e)

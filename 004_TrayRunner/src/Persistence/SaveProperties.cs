@@ -159,7 +159,7 @@ namespace TrayRunner.Persistence
             try
             {
                 // Closed also when reading fails, so the file is not left open and locked.
-                using (FileStream fs = new FileStream(file, FileMode.Open, FileAccess.Read))
+                using (FileStream fs = new FileStream(file, FileMode.Open))
                 {
                     GZipStream zs = new GZipStream(fs, CompressionMode.Decompress);
 

@@ -87,10 +87,11 @@ namespace Tests
         [Fact]
         public void ShowDesktopIconsListsBothDesktopsVisibleFilesByName()
         {
+            MakeFile(_shared, "c.txt");
             string[][] rows = ShowDesktopIcons(Start());
 
             string date = _modified.ToString();
-            Assert.Equal(new[] { new[] { "a.txt", date }, new[] { "b.txt", date }, new[] { "c.txt", date } }, rows);
+            Assert.Equal(new[] { new[] { "a.txt", date }, new[] { "b.txt", date }, new[] { "c.txt", date }, new[] { "c.txt", date } }, rows);
         }
 
         [Fact]

@@ -389,8 +389,8 @@ namespace ShowDesktopIcons
             {
 
                 images.Images.Clear();
-                // Keyed by file name, so items come out in name order; SortedList.Add throws if
-                // both desktops hold the same name.
+                // Keyed by file name, then full path, so items come out in name order and a name on
+                // both desktops is listed twice.
                 SortedList matchedInfos = new SortedList();
                 foreach (DirectoryInfo currentDir in allDirs)
                 {
@@ -409,7 +409,7 @@ namespace ShowDesktopIcons
                             // The icon was just added, so its index is Count - 1; images and items
                             // stay paired one to one.
                             lvi.ImageIndex = images.Images.Count - 1;
-                            matchedInfos.Add(fi.Name, lvi);
+                            matchedInfos.Add(Tuple.Create(fi.Name, fi.FullName), lvi);
                         }
                     }
                     DirectoryInfo[] dirs = currentDir.GetDirectories();

@@ -109,6 +109,23 @@ namespace Tests
             }
         }
 
+        [Fact]
+        public void AFileCreatedWhileTheListIsShownIsAddedOnTheWindowsThread()
+        {
+            Form list = Show(Start());
+            Func<ListViewItem> added = () => View(list).Items.Cast<ListViewItem>().FirstOrDefault(i => i.Text == "new.txt");
+
+            // While the window's thread is busy, its list stays as it is.
+            Assert.Null(UiThread.Run(() =>
+            {
+                MakeFile(_user, "new.txt");
+                Thread.Sleep(1000);
+                return added();
+            }));
+            UiThread.WaitFor(added);
+            UiThread.Run(() => list.Close());
+        }
+
         /// <summary>Rename on the row, then the edit ended with this name, as the list raises it.</summary>
         static void Rename(Form list, int row, string name)
         {

@@ -116,6 +116,9 @@ namespace ShowDesktopIcons
             // Only the personal desktop is watched, so changes on the shared desktop show up only
             // when the list is rebuilt.
             _watcher = new FileSystemWatcher(userDesktop.FullName);
+            // Events are raised on the form's thread, which takes the form's handle.
+            _watcher.SynchronizingObject = this;
+            CreateHandle();
             _watcher.Changed += new FileSystemEventHandler(_watcher_Changed);
             _watcher.Created += new FileSystemEventHandler(_watcher_Created);
             _watcher.Deleted += new FileSystemEventHandler(_watcher_Deleted);

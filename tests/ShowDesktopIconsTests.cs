@@ -126,6 +126,20 @@ namespace Tests
             UiThread.Run(() => list.Close());
         }
 
+        [Fact]
+        public void ActivatingAFileThatCannotBeStartedSaysSo()
+        {
+            Form list = Show(Start());
+
+            // The first row, a.txt, has the focus; Mono starts no document.
+            UiThread.Post(() => typeof(ListView).GetMethod("OnItemActivate", BindingFlags.NonPublic | BindingFlags.Instance)
+                .Invoke(View(list), new object[] { EventArgs.Empty }));
+
+            Assert.StartsWith("Can't execute file:", UiThread.CloseMessageBox(""));
+            // The box is the starting thread's, which closes it in its own time.
+            UiThread.WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f.Text == "" && f.Visible) ? null : list);
+        }
+
         /// <summary>Rename on the row, then the edit ended with this name, as the list raises it.</summary>
         static void Rename(Form list, int row, string name)
         {

@@ -287,7 +287,14 @@ namespace ShowDesktopIcons
         private void itemActivate(object state)
         {
             String fileName = (String)state;
-            Process.Start(fileName);
+            try
+            {
+                Process.Start(fileName);
+            }
+            catch (Exception ex)
+            {
+                MessageBox.Show("Can't execute file:" + ex.Message);
+            }
         }
 
         private void renameFile_Click(object sender, System.EventArgs e)

@@ -412,6 +412,8 @@ namespace ShowDesktopIcons
                         {
                             //get an icon for this type and add it to the image list
                             ShellFileInfo shInfo = GetFileInfo(fi);
+                            // Files the shell gives no info for are not listed.
+                            if (shInfo == null) continue;
                             images.Images.Add(shInfo.SmallIcon);
 
                             DesktopListViewItem lvi = new DesktopListViewItem(null, new string[] { shInfo.DisplayName, fi.LastWriteTime.ToString() });
@@ -487,7 +489,7 @@ namespace ShowDesktopIcons
                 if (fic.FullName.ToLower() == e.OldFullPath.ToLower())
                 {
                     // Only the name column and Tag change; the date column keeps its old value.
-                    lvi.Text = shInfo.DisplayName;
+                    lvi.Text = shInfo == null ? fi.Name : shInfo.DisplayName;
                     lvi.Tag = fi;
                 }
 

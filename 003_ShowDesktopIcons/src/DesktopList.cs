@@ -32,6 +32,8 @@ namespace ShowDesktopIcons
             ref SHFILEINFO psfi,
             uint cbFileInfo,
             uint uFlags);
+        [DllImport("User32.dll")]
+        private static extern bool DestroyIcon(IntPtr hIcon);
         [StructLayout(LayoutKind.Sequential)]
         internal struct SHFILEINFO
         {
@@ -376,6 +378,8 @@ namespace ShowDesktopIcons
                 System.Drawing.Icon icon = System.Drawing.Icon.FromHandle(shinfo.hIcon);
 
                 Bitmap bitmap = icon.ToBitmap();
+                icon.Dispose();
+                DestroyIcon(shinfo.hIcon);
 
                 ShellFileInfo res = new ShellFileInfo();
                 res.DisplayName = displayName.ToString();

@@ -18,6 +18,7 @@ typedef struct {
 
 /* libgdiplus, the library behind Mono's System.Drawing: its bitmaps serve as HICONs. */
 int GdipCreateBitmapFromScan0(int width, int height, int stride, int format, void *scan0, void **bitmap);
+int GdipDisposeImage(void *image);
 
 static int nextAtom = 0xC000;
 
@@ -31,6 +32,7 @@ int UnregisterHotKey(void *hWnd, int id) { return 1; }
 int GetSystemMetrics(int index) { return 0; }
 void *GetForegroundWindow(void) { return 0; }
 int SetForegroundWindow(void *hWnd) { return 1; }
+int DestroyIcon(void *hIcon) { return GdipDisposeImage(hIcon) == 0; }
 
 int GetWindowRect(void *hWnd, RECT *rect)
 {

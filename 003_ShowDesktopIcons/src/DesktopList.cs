@@ -140,6 +140,7 @@ namespace ShowDesktopIcons
                 {
                     components.Dispose();
                 }
+                _watcher.Dispose();
             }
             base.Dispose(disposing);
         }

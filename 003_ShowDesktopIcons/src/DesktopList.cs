@@ -367,14 +367,15 @@ namespace ShowDesktopIcons
                 //Use this to get the small Icon
                 IntPtr hImgSmall = SHGetFileInfo(fi.FullName, 0, ref shinfo, (uint)Marshal.SizeOf(shinfo), SHGFI_ICON | SHGFI_DISPLAYNAME | SHGFI_SMALLICON);
                 StringBuilder displayName = new StringBuilder();
-                // Reads at most 260 bytes up to the first zero, one char per byte; bytes 0x41 0x42
-                // 0x00 give "AB".
-                for (int i = 0; i < 260; ++i)
+                // Reads at most 260 bytes up to the first zero, in the ANSI code page; bytes 0x41
+                // 0x42 0x00 give "AB".
+                int i = 0;
+                for (; i < 260; ++i)
                 {
                     if (shinfo.szDisplayName[i] == 0)
                         break;
-                    displayName.Append((char)shinfo.szDisplayName[i]);
                 }
+                displayName.Append(Encoding.Default.GetString(shinfo.szDisplayName, 0, i));
                 //Cast to an icon, then convert it to a bitmap
                 System.Drawing.Icon icon = System.Drawing.Icon.FromHandle(shinfo.hIcon);
 

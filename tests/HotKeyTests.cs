@@ -77,8 +77,8 @@ namespace Tests
         static HotKeyList MakeHotKeyList()
         {
             HotKeyList list = (HotKeyList)FormatterServices.GetUninitializedObject(typeof(HotKeyList));
-            typeof(HotKeyList).GetField("_dummyWindow", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(list, MakeWindow());
-            typeof(HotKeyList).GetField("_list", BindingFlags.NonPublic | BindingFlags.Instance).SetValue(list, new List<TrayMenuItem>());
+            Set(list, "_dummyWindow", MakeWindow());
+            Set(list, "_list", new List<TrayMenuItem>());
             return list;
         }
 

@@ -70,16 +70,21 @@ namespace Tests
             return WaitFor(() => Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.Text == caption && f.Visible));
         }
 
-        /// <summary>Waits for the message box with this caption, closes it and gives its text.</summary>
+        /// <summary>
+        /// Waits for the message box with this caption, closes it and gives its text. A box shown
+        /// by an action on this thread has let that action finish (or reach its next box) by then.
+        /// </summary>
         public static string CloseMessageBox(string caption)
         {
             Form box = WaitForForm(caption);
-            return Run(() =>
+            string shown = Run(() =>
             {
                 string text = (string)box.GetType().GetField("msgbox_text", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(box);
                 box.Close();
                 return text;
             });
+            Run(() => { });
+            return shown;
         }
     }
 }

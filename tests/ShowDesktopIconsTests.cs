@@ -135,9 +135,11 @@ namespace Tests
             UiThread.Post(() => typeof(ListView).GetMethod("OnItemActivate", BindingFlags.NonPublic | BindingFlags.Instance)
                 .Invoke(View(list), new object[] { EventArgs.Empty }));
 
+            Form box = UiThread.WaitForForm("");
             Assert.StartsWith("Can't execute file:", UiThread.CloseMessageBox(""));
-            // The box is the starting thread's, which closes it in its own time.
-            UiThread.WaitFor(() => Application.OpenForms.Cast<Form>().Any(f => f.Text == "" && f.Visible) ? null : list);
+            // The box is the starting thread's, which closes it in its own time (and changes the
+            // open forms then, so they are not read while it does).
+            UiThread.WaitFor(() => box.Visible ? null : list);
         }
 
         /// <summary>Rename on the row, then the edit ended with this name, as the list raises it.</summary>

@@ -299,6 +299,9 @@ namespace BackgroundCreator
 			int smallImageWidth = 240;
 			int smallImageHeight = 120;
 
+			// The previous layout is released unless an open config window still shows it.
+			if ((_smallVirtualScreenImage != null) && ((cf == null) || (cf.Visible == false)))
+				_smallVirtualScreenImage.Dispose();
 			_smallVirtualScreenImage = new Bitmap(smallImageWidth, smallImageHeight);
 			Graphics lSmallVirtualScreenGR = Graphics.FromImage(_smallVirtualScreenImage);
 			lSmallVirtualScreenGR.FillRectangle(Brushes.Black, 0, 0, _smallVirtualScreenImage.Width, _smallVirtualScreenImage.Height);

@@ -48,7 +48,7 @@ namespace BackgroundCreator
 
 		private String currentWallpaperLoc = "";
 
-		private uint SPI_SETDESKWALLPAPAER = 0x0014;
+		private uint SPI_SETDESKWALLPAPER = 0x0014;
 		private uint SPI_GETSCREENSAVERRUNNING = 0x0072;
 		private int SM_REMOTESESSION = 0x1000;
 		
@@ -320,13 +320,13 @@ namespace BackgroundCreator
 			{
 				smallScale = yScale;
 				int scaledWidth = Convert.ToInt32(SystemInformation.VirtualScreen.Width * smallScale);
-				smallWidthOffset = Convert.ToInt32((smallImageWidth - scaledWidth) / 2);
+				smallWidthOffset = (smallImageWidth - scaledWidth) / 2;
 			}
 			else
 			{
 				smallScale = xScale;
 				int scaledHeight = Convert.ToInt32(SystemInformation.VirtualScreen.Height * smallScale);
-				smallHeightOffset = Convert.ToInt32((smallImageHeight - scaledHeight) / 2);
+				smallHeightOffset = (smallImageHeight - scaledHeight) / 2;
 			}
 
 			monitorCount = 0;
@@ -464,7 +464,7 @@ namespace BackgroundCreator
 		{
             RECT rFore;
             IntPtr handle = GetForegroundWindow();
-			bool bl = GetWindowRect(handle, out rFore);
+			GetWindowRect(handle, out rFore);
 			// A window at the origin, or at -1,-1 with a one-pixel overhang, that matches the
 			// primary monitor's size counts as full screen. Only the primary monitor is checked.
 			if ((rFore.left == 0 && rFore.top == 0) || (rFore.left == -1 && rFore.top == -1))
@@ -505,7 +505,7 @@ namespace BackgroundCreator
 			lock (this)
 			{
 				string[] imageNames = new string[_monitors.Count];
-				ArrayList framework = new ArrayList();
+				ArrayList chosenImages = new ArrayList();
 				for (int i = 0; i < _monitors.Count; i++)
 				{
 					MonitorInformation mI = _monitors[i];
@@ -526,7 +526,7 @@ namespace BackgroundCreator
 								return;
 							}
 							imageNames[i] = _monitors[i].SpecificImageFile;
-							framework.Add(imageNames[i]);
+							chosenImages.Add(imageNames[i]);
 							break;
 					}
 				}
@@ -567,7 +567,7 @@ namespace BackgroundCreator
 						imageNames[i] = randomImage;
 						if (randomImage != "")
 						{
-							framework.Add(randomImage);
+							chosenImages.Add(randomImage);
 						}
 					}
 				}
@@ -713,7 +713,7 @@ namespace BackgroundCreator
 
 			// The flags 0x01 and 0x02 write the change to the user profile and broadcast it. The
 			// registry value is also set so the path is kept with the Desktop settings.
-			SystemParametersInfo(SPI_SETDESKWALLPAPAER, 0, currentWallpaperLoc, 0x01 | 0x02);
+			SystemParametersInfo(SPI_SETDESKWALLPAPER, 0, currentWallpaperLoc, 0x01 | 0x02);
 			desktopKey.SetValue("Wallpaper", currentWallpaperLoc);
 		}
 
@@ -724,7 +724,7 @@ namespace BackgroundCreator
 			foreach (Process process in processes)
 			{
 				RECT rect;
-				bool success = GetWindowRect(process.MainWindowHandle, out rect);
+				GetWindowRect(process.MainWindowHandle, out rect);
 
 				// A zero-height rectangle means the window has no visible bounds, so it is
 				// skipped.
@@ -841,14 +841,14 @@ namespace BackgroundCreator
 			}
 			else if (heightScale < widthScale)
 			{
-				width = (int)(img.Width * (float)heightScale);
-				height = (int)(img.Height * (float)heightScale);
+				width = (int)(img.Width * heightScale);
+				height = (int)(img.Height * heightScale);
 				left = (int)((monitorRect.Width - width) / 2.0f);
 			}
 			else
 			{
-				width = (int)(img.Width * (float)widthScale);
-				height = (int)(img.Height * (float)widthScale);
+				width = (int)(img.Width * widthScale);
+				height = (int)(img.Height * widthScale);
 				top = (int)((monitorRect.Height - height) / 2.0f);
 			}
 

@@ -599,10 +599,8 @@ namespace BackgroundCreator
 			// stored here.
 			mouseClickLoc = new Point(e.X, e.Y);
 
-			MonitorInformation monInfo;
-			foreach (MonitorInformation monitor in backInfo.Monitors)
+			foreach (MonitorInformation monInfo in backInfo.Monitors)
 			{
-				monInfo = monitor;
 				// ConfigRectangle is compared directly against monitorLayout's client coordinates.
 				if(monInfo.ConfigRectangle.Contains(new Point(e.X, e.Y)) )
 				{
@@ -615,10 +613,9 @@ namespace BackgroundCreator
 					else if(e.Button == MouseButtons.Right)
 					{
 						ContextMenu mnu = new ContextMenu();
-						FileInfo tmpInfo = new FileInfo(monInfo.CurrentImageFile);
 						// Kept in a field because the menu handlers receive only the MenuItem as
 						// sender.
-						contextMenuImage = tmpInfo;
+						contextMenuImage = new FileInfo(monInfo.CurrentImageFile);
 
 						MenuItem viewImgMenuItem = new MenuItem("View Image",
 							new EventHandler(viewImage));
@@ -690,10 +687,8 @@ namespace BackgroundCreator
 
 		private void monitorLayout_DoubleClick(object sender, EventArgs e)
 		{
-			MonitorInformation monInfo;
-			foreach (MonitorInformation monitor in backInfo.Monitors)
+			foreach (MonitorInformation monInfo in backInfo.Monitors)
 			{
-				monInfo = monitor;
 				if(monInfo.ConfigRectangle.Contains(mouseClickLoc) )
 				{
 					System.Diagnostics.Process.Start(monInfo.CurrentImageFile);

@@ -53,12 +53,12 @@ namespace TrayRunner
 			if(e.KeyCode == Keys.LWin || e.KeyCode == Keys.RWin)
 				this.isWinPressed = true;
 
-			// Only letters, digits and KeyValue 113 to 135 are accepted. Any other key, including
-			// Keys.None from the setters, resets to "None".
-			if( (e.KeyValue>=65 && e.KeyValue<=90) ||
-				(e.KeyValue>=97 && e.KeyValue<=122) ||
-				(e.KeyValue>=48 && e.KeyValue<=57) ||
-				(e.KeyValue>=113 && e.KeyValue<=135) )
+			// Only letters, digits, NumPad1 to F11 and F2 to F24 are accepted. Any other key,
+			// including Keys.None from the setters, resets to "None".
+			if( (e.KeyCode>=Keys.A && e.KeyCode<=Keys.Z) ||
+				(e.KeyCode>=Keys.NumPad1 && e.KeyCode<=Keys.F11) ||
+				(e.KeyCode>=Keys.D0 && e.KeyCode<=Keys.D9) ||
+				(e.KeyCode>=Keys.F2 && e.KeyCode<=Keys.F24) )
 			{
 				this._keyPressed = e.KeyCode;
 				if(this.isWinPressed)

@@ -142,13 +142,12 @@ namespace TrayRunner.HotKeys
 				modifier = (int)(Win32.Modifiers.MOD_ALT | Win32.Modifiers.MOD_CONTROL);
 			}
 
-			Keys k = Keys.None;
 			// The atom is named after the key character and the modifiers, so two keys on the same
 			// character with other modifiers get ids of their own.
 			keyId = Kernel32.GlobalAddAtom(key.ToString() + modifier);
 			isRegistered = true;
-			// Keys.None is zero, so the virtual-key code passed is the character code itself.
-			return User32.RegisterHotKey(m_Window.Handle, keyId, modifier, (int)key - (int)k);
+			// The virtual-key code passed is the character code itself.
+			return User32.RegisterHotKey(m_Window.Handle, keyId, modifier, (int)key);
 
 		}
 

@@ -63,14 +63,15 @@ namespace TrayRunner.HotKeys
 
 		public override int GetHashCode()
 		{
-			// Key goes in the upper 16 bits and the low bits hold 8 for Windows or 3 otherwise.
+			// Key goes in the upper 16 bits and the low bits hold the modifiers, MOD_WIN (8) for
+			// Windows or MOD_ALT | MOD_CONTROL (3) otherwise.
 			// Keys.A (65) with Windows gives 65 << 16 + 8 = 4259848.
 			long returned = (int)_key;
 			returned = returned << 16;
 			if(_windowsKey)
-				returned += 8;
+				returned += (int)Win32.Modifiers.MOD_WIN;
 			else
-				returned += 3;
+				returned += (int)(Win32.Modifiers.MOD_ALT | Win32.Modifiers.MOD_CONTROL);
 			return (int)returned;
 		}
 	}

@@ -45,7 +45,7 @@ namespace TrayRunner
                 // AddSubMenu calls are skipped then.
                 _icon = new NotificationIcon(this, Main, Properties.Resources.Desktop);
             }
-            catch (Exception ex) { }
+            catch (Exception) { }
             MenuItems = new List<TrayMenuItem>();
             
             
@@ -71,14 +71,13 @@ namespace TrayRunner
                     // Programs that return no settings type get no loading and no save handler.
                     if (program.PersistentSettingsType != null)
                     {
-                        object obj = SaveProperties.LoadObject(program.PersistentSettingsType, GetOptionsFileName(program.ProgramName));
                         // May be null when no file exists yet or it could not be read.
-                        program.PersistentSettings = obj;
+                        program.PersistentSettings = SaveProperties.LoadObject(program.PersistentSettingsType, GetOptionsFileName(program.ProgramName));
                         program.OnSettingsSaved += new EventHandler(program_OnSettingsSaved);
 
                     }
                 }
-                catch (Exception ex) { }
+                catch (Exception) { }
 
             }
             // run everything

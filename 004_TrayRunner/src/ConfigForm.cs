@@ -87,17 +87,17 @@ namespace TrayRunner
 			if(NewPluginDirectory != null)
 			{
 				// save off the domains so we only add the new domains
-				ArrayList domainsSorted = new ArrayList();
+				ArrayList knownDomains = new ArrayList();
 
 				foreach(string domainName in domains.Keys)
 				{
-					domainsSorted.Add(domainName);
+					knownDomains.Add(domainName);
 				}
 
 				NewPluginDirectory(sender, e);
 				foreach(string domainName in domains.Keys)
 				{
-					if(!domainsSorted.Contains(domainName))
+					if(!knownDomains.Contains(domainName))
 					{
 						addDomainInfo(domainName, (AppDomainInformation)domains[domainName]);
 					}

@@ -27,7 +27,7 @@ namespace TrayRunner
 			// Starts the installed program to register that folder. The installer does not wait
 			// for it to exit.
 			ProcessStartInfo psi = new ProcessStartInfo(this.Context.Parameters["assemblypath"], String.Format("-addplugindir \"{0}\"", pluginDirectory.FullName));
-			Process proc = Process.Start(psi);
+			Process.Start(psi);
 		}
 
 		protected override void OnBeforeUninstall(IDictionary savedState)

@@ -136,8 +136,7 @@ namespace TrayRunner
                     // never holds two system hot keys.
                     if (_composer.HotKeys.ContainsMenuItem(tmi))
                     {
-                        HotKeys.SystemHotKey tempSysKey = _composer.HotKeys.GetKey(tmi);
-                        tempSysKey.unsetHotKey();
+                        _composer.HotKeys.GetKey(tmi).unsetHotKey();
                         _composer.HotKeys.RemoveHotKey(tmi);
                     }
                     // Keys.None comes from Clear and means unbind only.

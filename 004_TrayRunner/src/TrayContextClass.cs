@@ -100,7 +100,6 @@ namespace TrayRunner
 			SystemHotKey hotKey = new SystemHotKey(dummyWindow, key, new EventHandler(showKeyList),"Hot Key List");
 			hotKeys.Add("Show Key List",hotKey);
 
-			PluginInformation plugin = new PluginInformation();
 			// Saved plugins load first, so the folder scan below skips their files through
 			// domainFiles.
 			foreach(string pi in props.Plugins)
@@ -218,7 +217,7 @@ namespace TrayRunner
 
 		internal void discoverNewPlugins(string dirName)
 		{
-			DirectoryInfo dir = new DirectoryInfo(dirName.ToString());
+			DirectoryInfo dir = new DirectoryInfo(dirName);
 			if (dir.Exists)
 			{
 				FileInfo[] files = dir.GetFiles();

@@ -24,7 +24,7 @@ namespace TrayRunner.Persistence
                 // Resolved once and cached; a value assigned through the setter is kept instead.
                 if (_defaultPath == null)
                 {
-                    string tempPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
+                    string appDataPath = Environment.GetFolderPath(Environment.SpecialFolder.ApplicationData);
                     Assembly me = Assembly.GetExecutingAssembly();
                     
                     object[] companies = me.GetCustomAttributes(typeof(AssemblyCompanyAttribute), true);
@@ -39,7 +39,7 @@ namespace TrayRunner.Persistence
                     {
                         company = me.GetName().Name;
                     }
-                    _defaultPath = Path.Combine(tempPath, company);
+                    _defaultPath = Path.Combine(appDataPath, company);
                 
                     object[] products = me.GetCustomAttributes(typeof(AssemblyProductAttribute), true);
                     string product = "";

@@ -28,7 +28,7 @@ namespace ShowDesktopIcons
         [DllImport("Shell32.dll")]
         private static extern IntPtr SHGetFileInfo(
             string pszPath,
-            int dwFileSttributes,
+            int dwFileAttributes,
             ref SHFILEINFO psfi,
             uint cbFileInfo,
             uint uFlags);

@@ -34,8 +34,8 @@ namespace TrayRunnerFramework
 
             Process currentProc = Process.GetCurrentProcess();
 
-            Process[] efforts = Process.GetProcessesByName(currentProc.ProcessName);
-            if (efforts.Length > 1)
+            Process[] processes = Process.GetProcessesByName(currentProc.ProcessName);
+            if (processes.Length > 1)
             {
                 MessageBox.Show("Already Running! Please check the system tray.");
                 System.Environment.Exit(1);
